@@ -14,6 +14,7 @@ public partial class MainWindow : Window
 
     public MainWindow()
     {
+        // Loads the controls declared in MainWindow.axaml; they exist only after this call.
         InitializeComponent();
 
         // Direct plus Bubble lets drags over child controls still reach the window, so the whole
@@ -123,26 +124,29 @@ public partial class MainWindow : Window
         }
     }
 
-    /// <summary>
-    /// Unlike the other async handlers this one has no try/catch, so a picker exception is not
-    /// logged here.
-    /// </summary>
     private async void OnBrowseOutputClick(object? sender, RoutedEventArgs e)
     {
-        if (ViewModel is null)
+        try
         {
-            return;
+            if (ViewModel is null)
+            {
+                return;
+            }
+
+            var folder = (await StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
+            {
+                AllowMultiple = false
+            })).FirstOrDefault();
+
+            var path = folder?.TryGetLocalPath();
+            if (path is not null)
+            {
+                ViewModel.OutputDirectory = path;
+            }
         }
-
-        var folder = (await StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
+        catch (Exception ex)
         {
-            AllowMultiple = false
-        })).FirstOrDefault();
-
-        var path = folder?.TryGetLocalPath();
-        if (path is not null)
-        {
-            ViewModel.OutputDirectory = path;
+            Console.Error.WriteLine($"folder picker failed: {ex}");
         }
     }
 

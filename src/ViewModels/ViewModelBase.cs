@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace SynapseMediaEncoder.App.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}
