@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -64,6 +67,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
     private string _statusKey = "SelectVideo";
     private string? _statusDetail;
+    private CancellationTokenSource? _cancellation;
 
     public MainWindowViewModel()
     {
@@ -84,7 +88,7 @@ public partial class MainWindowViewModel : ViewModelBase
         foreach (var path in paths)
         {
             var info = await FFmpegProcess.ProbeAsync(path);
-            if (info is not { HasVideo: true })
+            if (info is null)
             {
                 SetStatus("NotVideo", Path.GetFileName(path));
                 continue;
@@ -120,6 +124,72 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         Preset = "slow";
         Crf = 18;
+    }
+
+    [RelayCommand]
+    private async Task ExportAsync()
+    {
+        if (SelectedItem is null)
+            SetStatus("SelectVideo");
+        else
+            await EncodeAsync(SelectedItem, OutputName);
+    }
+
+    /// <summary>
+    /// Encodes every item not yet done, in order; a failed item does not stop the queue, Cancel does.
+    /// </summary>
+    [RelayCommand]
+    private async Task StartQueueAsync()
+    {
+        foreach (var item in Queue.Where(i => i.Status != QueueStatus.Done).ToList())
+        {
+            if (!await EncodeAsync(item, Path.GetFileNameWithoutExtension(item.Path) + "_encoded"))
+                break;
+        }
+    }
+
+    [RelayCommand]
+    private void Cancel() => _cancellation?.Cancel();
+
+    /// <summary>
+    /// Returns false when the encode was cancelled.
+    /// </summary>
+    private async Task<bool> EncodeAsync(QueueItem item, string name)
+    {
+        var output = Path.Combine(OutputDirectory, $"{name}.{Container}");
+        var settings = new EncodeSettings
+        {
+            VideoCodec = VideoCodec.Value, Preset = Preset, Crf = Crf,
+            Width = Resolution.Width, Height = Resolution.Height, CropMode = CropMode,
+            FrameRate = FrameRate, AspectRatio = AspectRatio, Deinterlace = Deinterlace,
+            AudioCodec = AudioCodec.Value, AudioBitrate = AudioBitrate, Channels = Channels.Value,
+            SampleRate = SampleRate, Language = Language.Value, KeepSubtitles = KeepSubtitles,
+        };
+        _cancellation = new CancellationTokenSource();
+        item.Status = QueueStatus.Encoding;
+        Progress = item.Progress = 0;
+        SetStatus("Encoding", item.Name);
+        try
+        {
+            await FFmpegProcess.RunAsync(FFmpegProcess.BuildArguments(settings, item.Path, output), item.Info.Duration,
+                new Progress<double>(p => Progress = item.Progress = p), _cancellation.Token);
+            item.Status = QueueStatus.Done;
+            Progress = item.Progress = 100;
+            SetStatus("Done", output);
+        }
+        catch (OperationCanceledException)
+        {
+            item.Status = QueueStatus.Cancelled;
+            SetStatus("Cancelled", item.Name);
+            return false;
+        }
+        catch (Exception ex)
+        {
+            item.Status = QueueStatus.Failed;
+            SetStatus("Failed", ex.Message);
+        }
+
+        return true;
     }
 
     [RelayCommand]
