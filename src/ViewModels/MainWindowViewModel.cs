@@ -109,8 +109,10 @@ public partial class MainWindowViewModel : ViewModelBase
     partial void OnSelectedItemChanged(QueueItem? value)
     {
         if (value is not null)
-            OutputName = Path.GetFileNameWithoutExtension(value.Path) + "_encoded";
+            OutputName = EncodedName(value);
     }
+
+    private static string EncodedName(QueueItem item) => Path.GetFileNameWithoutExtension(item.Path) + "_encoded";
 
     [RelayCommand]
     private void OptimizeForSpeed()
@@ -143,7 +145,7 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         foreach (var item in Queue.Where(i => i.Status != QueueStatus.Done).ToList())
         {
-            if (!await EncodeAsync(item, Path.GetFileNameWithoutExtension(item.Path) + "_encoded"))
+            if (!await EncodeAsync(item, EncodedName(item)))
                 break;
         }
     }
