@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Templates;
-using Avalonia.Fonts.Inter;
 using SynapseMediaEncoder.App.ViewModels;
 
 namespace SynapseMediaEncoder.App;

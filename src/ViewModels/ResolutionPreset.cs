@@ -1,10 +1,3 @@
-using System.Runtime.CompilerServices;
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using SynapseMediaEncoder.Core.FFmpeg;
-using SynapseMediaEncoder.Core.Models;
-using FFmpegProcess = SynapseMediaEncoder.Core.FFmpeg.FFmpegProcess;
-
 namespace SynapseMediaEncoder.App.ViewModels;
 
 /// <summary>
