@@ -11,13 +11,13 @@ public partial class AboutWindow : Window
         InitializeComponent();
         // Drops the build metadata after '+', so "1.2.0+abc123" shows as "1.2.0"; falls back to
         // "dev" when there is no entry assembly or attribute.
-        var version = System.Reflection.Assembly.GetEntryAssembly()
-            ?.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()
+        var version = Assembly.GetEntryAssembly()
+            ?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
             ?.InformationalVersion?.Split('+')[0] ?? "dev";
         VersionText.Text = "Version " + version;
         TermsHeader.Text = Services.Loc.Instance["Terms"];
-         NoticeHeader.Text = Services.Loc.Instance["ThirdParty"];
-         CloseButton.Content = Services.Loc.Instance["Close"];
+        NoticeHeader.Text = Services.Loc.Instance["ThirdParty"];
+        CloseButton.Content = Services.Loc.Instance["Close"];
         CloseButton.Click += (_, _) => Close();
         TermsText.Text = LoadAsset("TERMS.md");
         NoticeText.Text = LoadAsset("NOTICE.md");

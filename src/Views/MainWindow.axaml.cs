@@ -19,9 +19,9 @@ public partial class MainWindow : Window
 
         // Direct plus Bubble lets drags over child controls still reach the window, so the whole
         // window acts as a drop target.
-        AddHandler(DragDrop.DragOverEvent, OnDragOver, Avalonia.Interactivity.RoutingStrategies.Direct | Avalonia.Interactivity.RoutingStrategies.Bubble);
-        AddHandler(DragDrop.DragLeaveEvent, OnDragLeave, Avalonia.Interactivity.RoutingStrategies.Direct | Avalonia.Interactivity.RoutingStrategies.Bubble);
-        AddHandler(DragDrop.DropEvent, OnDrop, Avalonia.Interactivity.RoutingStrategies.Direct | Avalonia.Interactivity.RoutingStrategies.Bubble);
+        AddHandler(DragDrop.DragOverEvent, OnDragOver, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+        AddHandler(DragDrop.DragLeaveEvent, OnDragLeave, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+        AddHandler(DragDrop.DropEvent, OnDrop, RoutingStrategies.Direct | RoutingStrategies.Bubble);
 
         BrowseButton.Click += OnBrowseFilesClick;
         BrowseOutputButton.Click += OnBrowseOutputClick;
@@ -156,7 +156,7 @@ public partial class MainWindow : Window
     private void OnLanguageClick(object? sender, RoutedEventArgs e)
     {
         // Toggle between en and ja
-        var isJa = SynapseMediaEncoder.App.Services.Loc.Instance.Language == "ja";
+        var isJa = Services.Loc.Instance.Language == "ja";
         ViewModel?.SetLanguageCommand.Execute(isJa ? "en" : "ja");
     }
 }
